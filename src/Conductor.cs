@@ -53,6 +53,7 @@ public class Conductor : MonoBehaviour
         {
             playerSyncOffset = GlobalData.instance.syncOffset;
             mainNoteSpeed = GlobalData.instance.noteSpeed;
+            musicSource.volume = GlobalData.instance.masterVolume;
         }
 
         UnityEngine.Debug.Log($"게임 시작! {startDelayBeats}박자 뒤에 음악이 나옵니다.");

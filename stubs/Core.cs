@@ -77,6 +77,7 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
+        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
 
         // Unity's GameObject.Find: the first active object of that name.
         public static GameObject Find(string name) => Engine.Live().FirstOrDefault(o => o.name == name && o.activeInHierarchy);
@@ -98,7 +99,7 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            var c = new Coroutine { owner = this, routine = routine, frame = Engine.frame };
+            var c = new Coroutine { owner = this, routine = routine, frame = Engine.stepping ? Engine.frame : -1 };
             c.Advance();
             if (!c.done) Engine.coroutines.Add(c);
             return c;
@@ -240,7 +241,7 @@ namespace UnityEngine
     {
         static IEnumerable<FieldInfo> Fields(object obj) =>
             obj.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                .Where(f => (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized
+                .Where(f => (f.IsPublic || f.IsDefined(typeof(SerializeField)))
                     && (f.FieldType.IsPrimitive || f.FieldType == typeof(string)));
 
         public static string ToJson(object obj, bool prettyPrint) =>

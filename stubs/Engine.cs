@@ -21,7 +21,7 @@ namespace UnityEngine
         internal static string activeScene, pendingScene;
         internal static int frame;
         internal static double clock;
-        internal static bool quit;
+        internal static bool quit, stepping;
 
         public static bool Quitting => quit;
         public static IEnumerable<GameObject> Live() => objects.Where(o => !o.destroyed && !o.isPrefab).ToList();
@@ -91,6 +91,7 @@ namespace UnityEngine
         // One frame: Start for new behaviours, Update, coroutines, then destruction and scene loads.
         public static void Step()
         {
+            stepping = true;
             foreach (MonoBehaviour b in Behaviours())
                 if (Running(b) && !b.started) { b.started = true; Send(b, "Start"); }
             foreach (MonoBehaviour b in Behaviours())
@@ -107,6 +108,7 @@ namespace UnityEngine
             Keyboard.current.EndFrame();
             Mouse.current.scroll.value = Vector2.zero;
             Flush();
+            stepping = false;
             frame++;
             clock = frame / 60.0;
             if (pendingScene != null)
