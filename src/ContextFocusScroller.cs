@@ -63,12 +63,12 @@ public class ContextFocusScroller : MonoBehaviour
         if (items.Count == 0) return;
 
         // 1. 사용자가 드래그 중인지 감지 (휠 or 드래그)
-        bool isScrolling = Mathf.Abs(Mouse.current.scroll.ReadValue().y) > 0f; // 간단히 휠 체크 (드래그는 ReadValue 변화로 체크 가능)
+        bool isScrolling = Mathf.Abs(Mouse.current.scroll.ReadValue().y) > 0f || scrollRect.velocity.magnitude >= snapThreshold; // 휠 체크 + 드래그는 스크롤 속도로 체크
 
         // 스냅 중일 때
         if (snapCoroutine != null)
         {
-            // 사용자가 다시 건드리면 스냅 취소 (여기선 휠 입력으로 간주)
+            // 사용자가 다시 건드리면 스냅 취소 (휠 입력 또는 드래그)
             if (isScrolling)
             {
                 StopCoroutine(snapCoroutine);
