@@ -87,7 +87,7 @@ public static class Scenes
     static void Game()
     {
         Add<GlobalData>("GlobalData");
-        var camera = Add<Camera>("MainCamera");
+        var camera = Add<Camera>("targetCamera");
         camera.orthographic = true;
         camera.transform.position = new Vector3(0, 0, -10);
         var conductor = Wire(Add<Conductor>("Conductor"));
@@ -113,6 +113,8 @@ public static class Scenes
         Wire(Add<GameManager>("GameManager"));
         Add<InputManager>("InputManager");
         var effects = Add<EffectManager>("EffectManager");
+        effects.targetCamera = camera;
+        effects.cameraTransform = camera.transform;
         effects.backgroundParticle = new[] { Add<ParticleSystem>("backgroundParticle") };
         Wire(effects).globalVolume.profile = ScriptableObject.CreateInstance<VolumeProfile>();
         effects.globalVolume.profile.Add<Bloom>().intensity.value = effects.minBloom;

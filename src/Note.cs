@@ -118,7 +118,7 @@ public class Note : MonoBehaviour
         }
         else
         {
-            if (transform.position.y < -6f)
+            if (isHit && transform.position.y < -6f)
             {
                 RemoveAndReturn();
             }
