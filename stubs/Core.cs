@@ -29,7 +29,9 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             T copy = Engine.Clone(original, null);
-            ((copy as Component)?.gameObject ?? copy as GameObject).transform.position = position;
+            Transform t = ((copy as Component)?.gameObject ?? copy as GameObject).transform;
+            t.position = position;
+            t.rotation = rotation;
             return copy;
         }
 
