@@ -162,6 +162,7 @@ public class NoteManager : MonoBehaviour
                 EffectManager.instance.TriggerShake(0.05f, 0.2f); // 강하게 흔들림
                 return;
             }
+            return; // 휠 노트는 DRIVE 범위 밖이면 판정하지 않음 (휠 상태 유지 중 노트 접근 대기)
         }
 
             float sliderOutput = 0f;

@@ -173,8 +173,8 @@ public class PlayTests
         Game.Run("wait 0.2");
         Assert.Equal(new Vector3(0, 0, -10), camera.position);
 
-        Game.At(3.0, "scroll -120", "wait 0.0167");
-        Assert.Equal("2 COMBO", Game.Text("comboText"));
+        Game.At(2.9333, "scroll -20", "wait 0.05");
+        Assert.Equal(("<color=#FFEF60><i>DRIIIIVEEEE!</i></color>", "2 COMBO"), (Judge, Game.Text("comboText")));
         Assert.True(Game.Get<ParticleSystem>("wheelDown").isPlaying);
         Game.At(3.5, "wait 0.0167");
         Assert.False(warning.activeSelf);
