@@ -63,7 +63,7 @@ public class ContextFocusScroller : MonoBehaviour
         if (items.Count == 0) return;
 
         // 1. 사용자가 드래그 중인지 감지 (휠 or 드래그)
-        bool isScrolling = Mathf.Abs(Mouse.current.scroll.ReadValue().y) > 0f || scrollRect.velocity.magnitude >= snapThreshold; // 휠 체크 + 드래그는 스크롤 속도로 체크
+        bool isScrolling = Mathf.Abs(Mouse.current.scroll.ReadValue().y) > 0f || scrollRect.velocity.magnitude > 0f; // 휠 체크 + 드래그는 스크롤 속도로 체크 (느린 드래그 포함)
 
         // 스냅 중일 때
         if (snapCoroutine != null)
@@ -77,8 +77,8 @@ public class ContextFocusScroller : MonoBehaviour
             }
         }
 
-        // 2. 관성이 거의 멈췄고 + 스냅 중이 아닐 때 스냅 시작
-        if (snapCoroutine == null)
+        // 2. 관성이 거의 멈췄고 + 스냅 중이 아니고 + 사용자가 스크롤 중이 아닐 때 스냅 시작
+        if (snapCoroutine == null && !isScrolling)
         {
             if (scrollRect.velocity.magnitude < snapThreshold)
             {

@@ -100,7 +100,8 @@ namespace UnityEngine.UI
         }
     }
 
-    public class ScrollRect : Behaviour
+    // A MonoBehaviour, as in Unity; its Update runs after the scroller's, as Unity's LateUpdate does.
+    public class ScrollRect : MonoBehaviour
     {
         public Vector2 velocity;
         public float verticalNormalizedPosition = 1f;
@@ -112,6 +113,16 @@ namespace UnityEngine.UI
             float height = ((RectTransform)transform).rect.height;
             velocity = new Vector2(0, (verticalNormalizedPosition - position) * height / Time.deltaTime);
             verticalNormalizedPosition = position;
+        }
+
+        // Inertia as Unity's: let go, the content goes on at that speed, slowed by the default
+        // deceleration rate (0.135 a second), and stops under 1 unit a second or at an end.
+        void Update()
+        {
+            if (velocity.y == 0) return;
+            verticalNormalizedPosition = Mathf.Clamp01(verticalNormalizedPosition - velocity.y * Time.deltaTime / ((RectTransform)transform).rect.height);
+            velocity *= Mathf.Pow(0.135f, Time.deltaTime);
+            if (Mathf.Abs(velocity.y) < 1 || verticalNormalizedPosition == 0 || verticalNormalizedPosition == 1) velocity = Vector2.zero;
         }
     }
 }

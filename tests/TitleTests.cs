@@ -41,8 +41,15 @@ public class TitleTests
     public void ADragSnapsToTheNearestItemWhichIsFocused()
     {
         ThreeSongs();
+        var scroll = Game.Get<ScrollRect>("scrollRect");
+        Game.Run("set scrollRect 0.995");
+        Assert.Equal(0.995f, scroll.verticalNormalizedPosition);
+        Game.Run("wait 0.35");
+        Assert.Equal(1f, scroll.verticalNormalizedPosition);
+
         Game.Run("set scrollRect 0.4", "wait 0.3");
-        Assert.Equal(0.5f, Game.Get<ScrollRect>("scrollRect").verticalNormalizedPosition);
+        Assert.Equal(0.5f, scroll.verticalNormalizedPosition);
+        Game.Run("wait 0.0167");
         var items = Game.All("SongItem(Clone)");
         Assert.Equal(new[] { 0.8f, 1f, 0.8f }, items.Select(i => i.transform.localScale.x));
         Assert.Equal(new[] { 0.5f, 1f, 0.5f }, items.Select(i => i.GetComponent<CanvasGroup>().alpha));
@@ -59,7 +66,11 @@ public class TitleTests
         Assert.Equal(1f, scroll.verticalNormalizedPosition);
 
         scroller.SnapToItem(2);
-        Game.Run("wait 0.05", "scroll 1", "wait 0.4");
+        Game.Run("wait 0.05");
+        float cancelledAt = scroll.verticalNormalizedPosition;
+        Game.Run("scroll 1");
+        Assert.Equal(cancelledAt, scroll.verticalNormalizedPosition);
+        Game.Run("wait 0.4");
         Assert.Equal(0.5f, scroll.verticalNormalizedPosition);
 
         scroller.SnapToItem(2);
