@@ -155,7 +155,7 @@ public class EffectManager : MonoBehaviour
         float elapsed = 0;
         while (elapsed < duration)
         {
-            elapsed += 0.01f;
+            elapsed += Time.deltaTime;
             Vector3 randomPos = Random.insideUnitCircle * strength;
             cameraTransform.position = originalPos + new Vector3(randomPos.x, randomPos.y, 0); //Z축 고정
             yield return new WaitForSeconds(0.01f);

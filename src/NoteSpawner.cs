@@ -82,6 +82,7 @@ public class NoteSpawner : MonoBehaviour
         catch (Exception e)
         {
             Debug.LogError($"정보를 불러오던 도중 에러 발생 -> {e.Message}");
+            return;
         }
 
         // 3. 4번째 줄부터 실제 노트 데이터
