@@ -100,7 +100,8 @@ namespace UnityEngine.UI
         }
     }
 
-    // A MonoBehaviour, as in Unity; its Update runs after the scroller's, as Unity's LateUpdate does.
+    // A MonoBehaviour, as in Unity. The start's TitleScene makes it after the scroller, so its Update
+    // runs after the scroller's, as Unity's LateUpdate does.
     public class ScrollRect : MonoBehaviour
     {
         public Vector2 velocity;
