@@ -27,7 +27,7 @@ public class SongItem : MonoBehaviour
     public void OnClickItem()
     {
         // 매니저에게 "이 곡 정보로 바꿔줘!" 라고 전달
-        TitleUIManager.instance.UptakeSong(
+        TitleUIManager.instance.SelectSong(
         myData.chartName, 
         myData.songTitle, 
         myData.albumCover, 

@@ -1,6 +1,6 @@
 /*
  * Runs the title screen as panels. Any key moves from the start panel to song selection, and
- * UptakeSong fills the detail panel and stores the song key. Enter then loads the game scene with
+ * SelectSong fills the detail panel and stores the song key. Enter then loads the game scene with
  * that key. Escape toggles the settings panel, which is filled from GlobalData on open, writes
  * slider changes straight back, and saves on close.
  */
@@ -26,7 +26,7 @@ public class TitleUIManager : MonoBehaviour
     public TextMeshProUGUI descriptionText;
 
     private bool hasSelectedSong = false;
-    private string ssn;
+    private string selectedSongName;
 
     [Header("Settings UI")]
     public Slider volumeSlider;
@@ -57,11 +57,11 @@ public class TitleUIManager : MonoBehaviour
             selectPanel.SetActive(true);
         }
 
-        // Enter works only after UptakeSong has run. ssn holds its first argument, not the display
-        // title.
+        // Enter works only after SelectSong has run. selectedSongName holds its first argument, not the
+        // display title.
         if (isSelectMode && hasSelectedSong == true && Keyboard.current.enterKey.wasPressedThisFrame)
         {
-            StartGame(ssn);
+            StartGame(selectedSongName);
         }
         // Escape toggles settings from any panel, including the start panel.
         if(Keyboard.current.escapeKey.wasPressedThisFrame)
@@ -84,17 +84,17 @@ public class TitleUIManager : MonoBehaviour
         return;
     }
 
-    public void UptakeSong(string name, string songName, Sprite cover, int bpm, string artist, string chartist, int difficulty, float normalper, float wheelper, float longper, float fastper, int length)
+    public void SelectSong(string chartName, string songTitle, Sprite cover, int bpm, string artist, string chartist, int difficulty, float normalper, float wheelper, float longper, float fastper, int length)
     {
         hasSelectedSong = true;
         detailPanel.SetActive(true);
-        ssn = name;
+        selectedSongName = chartName;
 
         // Length is in seconds, and seconds are not zero-padded, so 125 shows as 2:5.
         int min = length / 60;
         int sec = length % 60;
         coverViewer.sprite = cover;
-        songTitleText.text = songName;
+        songTitleText.text = songTitle;
         descriptionText.text = $"{bpm}\n{difficulty}\n{min}:{sec}";
     }
 
