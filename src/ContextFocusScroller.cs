@@ -27,22 +27,9 @@ public class ContextFocusScroller : MonoBehaviour
     {
         items.Clear();
 
-        // 레이아웃 설정 가져오기 (아이템 간격 등)
-        if (layoutGroup != null)
-        {
-            float spacing = layoutGroup.spacing;
-        }
-
         int index = 0;
         foreach (Transform child in contentPanel)
         {
-            // 첫 번째 아이템의 높이와 간격을 이용해 위치 계산에 활용 가능 (여기선 간단히 인덱스 기반 작동)
-            if (index == 0)
-            {
-                float itemHeight = child.GetComponent<RectTransform>().rect.height;
-                // 패딩이나 spacing이 있다면 총 높이 계산을 더 정밀하게 해야 합니다.
-            }
-
             CanvasGroup cg = child.GetComponent<CanvasGroup>();
             if (cg == null) cg = child.gameObject.AddComponent<CanvasGroup>();
 

@@ -88,7 +88,7 @@ public class Note : MonoBehaviour
         {
             UpdatePosition();
         }
-        else if (!Conductor.instance.musicSource.isPlaying) {return;}
+        else {return;}
 
         float currentBeat = Conductor.instance.songPositionInBeats;
 
@@ -130,13 +130,11 @@ public class Note : MonoBehaviour
     void UpdatePosition()
     {
 
-        float judgePosY = this.hitLineY;
-        
         float currentBeat = Conductor.instance.songPositionInBeats;
 
         if (isHolding)
         {
-                    transform.position = new Vector3(transform.position.x, judgePosY, 0);
+                    transform.position = new Vector3(transform.position.x, hitLineY, 0);
 
                     float heldDist = startHoldBeat - targetBeat;
                     spriteRenderer.size = new Vector2(1f, ((duration + targetBeat - currentBeat - heldDist) * noteSpeed) / 1.2f + 1f);
@@ -147,7 +145,7 @@ public class Note : MonoBehaviour
             // 판정선에 도달하려면 currentBeat == targetBeat가 되어야 함
             // 그래서 Y 위치 = 판정선 + (목표 박자 - 현재 박자) * 빠르기
 
-            float posY = judgePosY + ((targetBeat - currentBeat) * noteSpeed);
+            float posY = hitLineY + ((targetBeat - currentBeat) * noteSpeed);
                 transform.position = new Vector3(transform.position.x, posY, 0);
 
     }

@@ -101,14 +101,14 @@ public class SyncManager : MonoBehaviour
 
         // A note spawns four beats before its target so it has time to fall onto the hit line on
         // that beat.
-        if (currentBeat >= (float)nextSpawnBeat - 4f)
+        if (currentBeat >= nextSpawnBeat - 4f)
         {
             SpawnNote(nextSpawnBeat);
             nextSpawnBeat += 2;
         }
 
         // --- 사운드 예약 로직 ---
-        if (currentBeat >= (float)nextSoundBeat - 4f)
+        if (currentBeat >= nextSoundBeat - 4f)
         {
             double scheduledTime = dspStartTime + nextSoundBeat * secPerBeat;
             double timeToPlay = scheduledTime - AudioSettings.dspTime;

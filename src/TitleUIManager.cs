@@ -81,7 +81,6 @@ public class TitleUIManager : MonoBehaviour
     public void OnClickExit()
     {
         Application.Quit();
-        return;
     }
 
     public void SelectSong(string chartName, string songTitle, Sprite cover, int bpm, string artist, string chartist, int difficulty, float normalper, float wheelper, float longper, float fastper, int length)
