@@ -45,7 +45,7 @@ public class NoteManager : MonoBehaviour
     {
         instance = this;
 
-        for (int i = 0; i < 6; i++) lanes[i] = new List<Note>();
+        for (int i = 0; i < lanes.Length; i++) lanes[i] = new List<Note>();
     }
 
     private void Update()
