@@ -67,7 +67,7 @@ public class Conductor : MonoBehaviour
 
         // 1. 현재 시간 - 시작 예정 시간(dspSongTime) - [일시정지 누적 시간]
         // AudioSettings.dspTime은 게임 시작부터 계속 흐르는 타임이라, 
-        // 우리가 멈춘 372초 동안의 시간도 파악해서 다시 빼줘야 함!
+        // 우리가 멈춘 동안의 시간도 파악해서 다시 빼줘야 함!
         float currentTime = (float)(AudioSettings.dspTime - dspSongTime - pauseDelta);
 
         // 2. 노트 보정값 계산

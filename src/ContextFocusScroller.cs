@@ -133,7 +133,7 @@ public class ContextFocusScroller : MonoBehaviour
             // 해당 아이템이 중앙으로부터 얼마나 떨어져 있는가 (0이면 정중앙)
             float dist = Mathf.Abs(currentPoint - i);
 
-            // 0 ~ 1 사이 값으로 클램프 (꽤 멀어지면 dist가 더 큲)
+            // 0 ~ 1 사이 값으로 클램프 (꽤 멀어지면 dist가 더 큼)
             float t = Mathf.Clamp01(dist);
 
             // 거리에 비례해 크기 변경 (Lerp Scale)

@@ -46,7 +46,7 @@ public class InputManager : MonoBehaviour
 
         scrollEnergy = Mathf.Lerp(scrollEnergy, 0, Time.deltaTime * scrollDecayRate); // 에너지 자연 감소
 
-        // 만약 "Wait" 상태(0.1s)라면 판정 무시
+        // 만약 "Wait" 상태(wheelCoolTime)라면 판정 무시
         if (Time.time - lastWheelTime < wheelCoolTime) return;
 
         // 에너지가 한쪽으로 계속 모이는 문제 해결 (센서티비티 및 속도 상향)

@@ -38,7 +38,7 @@ public class Note : MonoBehaviour
 
         targetBeat = beat;
         noteType = type;
-        noteKey = poolKey; //넘겨받은 푸러변수를 저장
+        noteKey = poolKey; //넘겨받은 풀 키를 저장
         noteAttribute = attribute;
         duration = _duration;
 

@@ -193,7 +193,7 @@ public class NoteManager : MonoBehaviour
             {
                 PlayHitEffect(laneIndex);
                 targetNote.ForceMiss(); //강제적 미스 판정
-                sliderOutput = offsetSlider.value; //hotfix
+                sliderOutput = offsetSlider.value;
             }
             else
             {

@@ -16,7 +16,7 @@ public class NoteData
 public class NoteSpawner : MonoBehaviour
 {
 
-    //이친구한테 모든는 데이터가 리스트 안에 담겨있림
+    //이 친구한테 모든 데이터가 리스트 안에 담겨 있음
     private List<NoteData> allNotes = new List<NoteData>();
 
 
@@ -123,7 +123,7 @@ public class NoteSpawner : MonoBehaviour
     void Update()
     {
 
-        // [추가] 곡 정지 시 모든 경고 방지
+        // 곡 정지 시 모든 경고 방지
         if (!Conductor.instance.musicSource.isPlaying) return;
 
        
