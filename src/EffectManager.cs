@@ -134,8 +134,8 @@ public class EffectManager : MonoBehaviour
         if (bloomEffect == null) return;
 
         // 강도에 따라 Bloom 세기 조절
-        float targetInt = Mathf.Lerp(minBloom, maxBloom, Mathf.Clamp01(energy));
-        bloomEffect.intensity.value = Mathf.Lerp(bloomEffect.intensity.value, targetInt, Time.deltaTime * bloomReactSpeed);
+        float targetIntensity = Mathf.Lerp(minBloom, maxBloom, Mathf.Clamp01(energy));
+        bloomEffect.intensity.value = Mathf.Lerp(bloomEffect.intensity.value, targetIntensity, Time.deltaTime * bloomReactSpeed);
     }
 
     public void TriggerShake(float duration, float strength)

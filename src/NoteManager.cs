@@ -139,13 +139,13 @@ public class NoteManager : MonoBehaviour
         float currentBeat = Conductor.instance.songPositionInBeats;
 
 
-        float beatDiff = (Mathf.Abs(targetNote.targetBeat - currentBeat)) * Conductor.instance.secPerBeat;
+        float timeDiff = (Mathf.Abs(targetNote.targetBeat - currentBeat)) * Conductor.instance.secPerBeat;
 
-        float beatDiffSigned = (targetNote.targetBeat - currentBeat) * Conductor.instance.secPerBeat;
+        float timeDiffSigned = (targetNote.targetBeat - currentBeat) * Conductor.instance.secPerBeat;
 
         if (laneIndex == 4 || laneIndex == 5)
         {
-            if (beatDiff <= goodRange)
+            if (timeDiff <= goodRange)
             {
                 GameManager.instance.ProcessJudge("DRIVE");
                 iswheelingDown=false;
@@ -166,30 +166,30 @@ public class NoteManager : MonoBehaviour
         }
 
             float sliderOutput = 0f;
-            if (beatDiff <= perfectRange)
+            if (timeDiff <= perfectRange)
             {
                 PlayHitEffect(laneIndex);
                 GameManager.instance.ProcessJudge("PERFECT");
                 targetNote.OnHit();
-                sliderOutput = math.remap(-perfectRange, perfectRange, -0.4f, 0.4f, beatDiffSigned);
+                sliderOutput = math.remap(-perfectRange, perfectRange, -0.4f, 0.4f, timeDiffSigned);
             }
-            else if (beatDiff <= goodRange)
+            else if (timeDiff <= goodRange)
             {
                 targetNote.OnHit();
                 GameManager.instance.ProcessJudge("GOOD");
                 PlayHitEffect(laneIndex);
-                sliderOutput = math.remap(-goodRange, goodRange, -0.815f, 0.815f, beatDiffSigned);
+                sliderOutput = math.remap(-goodRange, goodRange, -0.815f, 0.815f, timeDiffSigned);
             }
-            else if (beatDiff <= badRange)
+            else if (timeDiff <= badRange)
             {
                 GameManager.instance.ProcessJudge("BAD");
-                sliderOutput = math.remap(-badRange, badRange, -1f, 1f, beatDiffSigned);
+                sliderOutput = math.remap(-badRange, badRange, -1f, 1f, timeDiffSigned);
                 PlayHitEffect(laneIndex);
                 targetNote.OnHit();
 
             }
 
-            else if (beatDiff <= detecteRange)
+            else if (timeDiff <= detecteRange)
             {
                 PlayHitEffect(laneIndex);
                 targetNote.ForceMiss(); //강제적 미스 판정
@@ -218,7 +218,7 @@ public class NoteManager : MonoBehaviour
             }
             offsetSlider.value = sliderOutput;
 
-            if (beatDiff <= badRange && targetNote.noteAttribute == "5")
+            if (timeDiff <= badRange && targetNote.noteAttribute == "5")
             {
                 // 롱노트 판정선 진입 성공 시 롱 이펙트 재생 시작
                 PlayLongEffect(laneIndex);
